@@ -422,7 +422,8 @@ public class PlayerMovement : NetworkBehaviour
     {
         // The order of checks does not matter. All must pass: not rising, this input not used yet,
         // input and last ground contact both within the grace time, and the ground not too steep.
-        if (GetVerticalProjection(_velocity) > 0f)
+        // Removing the vertical velocity on the ground leaves a rounding residue, which is not rising.
+        if (GetVerticalProjection(_velocity) > 0.001f)
             return false;
         
         if (_lastJumpTime > _jumpInputTime)
