@@ -1,0 +1,44 @@
+using Framework;
+using UnityEngine;
+using Xunit;
+
+public class PlayerTests : GameTest
+{
+	static Player Spawn(Vector3 position)
+	{
+		GameObject prefab = Scenes.PlayerPrefab();
+		return Object.Instantiate(prefab, position, Quaternion.LookRotation(-position) * Quaternion.Euler(90, 0, 0)).GetComponent<Player>();
+	}
+
+	[Fact]
+	public void APlayerFallsOntoThePearlAndJumpsOffIt()
+	{
+		OfflinePearl();
+		Player player = Spawn(new Vector3(0, 0, -5));
+		Run(150);
+		Assert.True(player.Movement.IsGrounded);
+		Assert.Equal(Scenes.Radius, player.Movement.transform.position.magnitude, 1);
+
+		bool jumped = false;
+		player.Movement.OnJump += () => jumped = true;
+		player.Movement.TryJump();
+		Run(10);
+		Assert.True(jumped);
+		Assert.False(player.Movement.IsGrounded);
+		Assert.True(player.Movement.transform.position.magnitude < Scenes.Radius - 0.5f);
+	}
+
+	[Fact]
+	public void PlayersAreLookedUpByPlaceIndexAndID()
+	{
+		OfflinePearl();
+		Player near = Spawn(new Vector3(0, 0, -5)), far = Spawn(new Vector3(0, 0, 5));
+		Assert.Same(far, PlayerManager.GetNearesPlayer(new Vector3(0, 1, 4)));
+		Assert.Same(near, PlayerManager.GetNearesPlayer(new Vector3(0, 1, -4)));
+		Assert.Same(far, PlayerManager.GetPlayer(1));
+		Assert.Throws<UnityException>(() => PlayerManager.GetPlayer(2));
+		Assert.Throws<UnityException>(() => PlayerManager.GetPlayer(-1));
+		Assert.Throws<UnityException>(() => PlayerManager.GetPlayer(new PlayerID(7, "nobody")));
+		Assert.Throws<UnityException>(() => PlayerManager.GetPlayer(default(PlayerID)));
+	}
+}
