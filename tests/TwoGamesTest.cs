@@ -22,5 +22,7 @@ public class TwoGamesTest : GameTest
 		other.StandardInput.WriteLine("key W 100");
 		other.StandardInput.Flush();
 		RunUntil(() => Vector3.Distance(start, remote.Movement.transform.position) > 3f);
+		Run(5);
+		Assert.InRange(remote.Movement.transform.position.magnitude, Scenes.Radius - 0.1f, Scenes.Radius + 0.1f);
 	}
 }

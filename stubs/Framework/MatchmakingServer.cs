@@ -43,19 +43,20 @@ public sealed class MatchmakingServer : IDisposable
 				new Thread(() => Serve(client)) { IsBackground = true }.Start();
 			}
 		}
-		catch (Exception e) when (e is SocketException || e is ObjectDisposedException) { }
+		catch (Exception e) when (e is SocketException || e is ObjectDisposedException || e is InvalidOperationException) { }
 	}
 
 	void Serve(TcpClient client)
 	{
 		client.NoDelay = true;
-		var peer = new Peer { Stream = client.GetStream() };
+		var peer = new Peer();
 		try
 		{
+			peer.Stream = client.GetStream();
 			while (Wire.Receive(peer.Stream) is BinaryReader r)
 				lock (_matches) Handle(peer, r);
 		}
-		catch (Exception e) when (e is IOException || e is ObjectDisposedException) { }
+		catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is InvalidOperationException) { }
 		lock (_matches) Leave(peer);
 		client.Close();
 	}

@@ -77,7 +77,16 @@ namespace UnityEngine
 
 		public static Quaternion Euler(float x, float y, float z) => Axis(y, 0, 1, 0) * Axis(x, 1, 0, 0) * Axis(z, 0, 0, 1);
 
-		public static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
+		public static Quaternion Inverse(Quaternion q)
+		{
+			float sqr = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;
+			return new Quaternion(-q.x / sqr, -q.y / sqr, -q.z / sqr, q.w / sqr);
+		}
+
+		public Quaternion normalized
+		{
+			get { float m = MathF.Sqrt(x * x + y * y + z * z + w * w); return m > 1e-6f ? new Quaternion(x / m, y / m, z / m, w / m) : identity; }
+		}
 
 		public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
 

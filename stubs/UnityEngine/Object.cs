@@ -195,7 +195,8 @@ namespace UnityEngine
 		public Quaternion rotation
 		{
 			get => _parent == null ? localRotation : _parent.rotation * localRotation;
-			set => localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
+			// Like Unity, a transform keeps its rotation normalized, so rounding cannot build up.
+			set => localRotation = (_parent == null ? value : Quaternion.Inverse(_parent.rotation) * value).normalized;
 		}
 
 		public Vector3 forward => rotation * Vector3.forward;
