@@ -29,8 +29,6 @@ public struct PlayerID
 
 	public static bool operator ==(PlayerID a, PlayerID b) => a.ID == b.ID;
 	public static bool operator !=(PlayerID a, PlayerID b) => a.ID != b.ID;
-	public override bool Equals(object obj) => obj is PlayerID other && other.ID == ID;
-	public override int GetHashCode() => ID;
 	public override string ToString() => IsNone ? "None" : $"{ID} ({Name})";
 }
 

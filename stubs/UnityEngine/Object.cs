@@ -33,7 +33,6 @@ namespace UnityEngine
 		public static void DontDestroyOnLoad(Object target) =>
 			((target as GameObject) ?? ((Component)target).gameObject).transform.root.gameObject.keep = true;
 
-		public override string ToString() => name;
 	}
 
 	public class GameObject : Object
