@@ -52,7 +52,6 @@ public class AudioFollower : MonoBehaviour {
 			for (int i = 0; i < 4; i++) {
 				if (i >= players.Count) {
 					_playerSources[i].volume = 0;
-					allPlayersTogether = false;
 				} else {
 					float dist = Vector3.Distance(PlayerManager.LocalPlayer.transform.position, players[i].transform.position);
 					// Full volume within 5 units, silent beyond 20; at 12.5 units the volume is

@@ -88,6 +88,17 @@ public class PlayerJobTests : GameTest
 	}
 
 	[Fact]
+	public void TwoPlayersStandingTogetherWin()
+	{
+		Player local = StartGame();
+		Player other = Another(local.transform.position);
+		other.Movement.enabled = false;
+		other.transform.position = local.transform.position + local.transform.forward * 3f;
+		Run(1);
+		Assert.True(Root("Music").GetComponentsInChildren<AudioSource>().Single(s => s.name == "End Song").isPlaying);
+	}
+
+	[Fact]
 	public void TheAnimalBobsAndLeansWithSpeed()
 	{
 		Player player = StartGame();
