@@ -41,18 +41,25 @@ for (long frame = 1; ; frame++)
 		string rest = words.Length > 1 ? words[1] : "";
 		string[] numbers = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
 		float Number(int i, float fallback) => numbers.Length > i ? float.Parse(numbers[i], CultureInfo.InvariantCulture) : fallback;
-		switch (words[0])
+		try
 		{
-			case "": break;
-			case "click": Host.Click(rest); break;
-			case "type": Host.Type(rest); break;
-			case "key": Host.Press(Enum.Parse<KeyCode>(numbers[0], true), (int)Number(1, 1)); break;
-			case "mouse": Host.MoveMouse(Number(0, 0), Number(1, 0)); break;
-			case "release": Host.ReleaseMouse(); break;
-			case "wait": waitFrames = (int)Number(0, 1); break;
-			case "look": Look(); break;
-			case "quit": return;
-			default: Console.WriteLine($"Unknown command '{line}': click LABEL, type TEXT, key K [FRAMES], mouse DX DY, release, wait FRAMES, look, quit"); break;
+			switch (words[0])
+			{
+				case "": break;
+				case "click": Host.Click(rest); break;
+				case "type": Host.Type(rest); break;
+				case "key": Host.Press(Enum.Parse<KeyCode>(numbers[0], true), (int)Number(1, 1)); break;
+				case "mouse": Host.MoveMouse(Number(0, 0), Number(1, 0)); break;
+				case "release": Host.ReleaseMouse(); break;
+				case "wait": waitFrames = (int)Number(0, 1); break;
+				case "look": Look(); break;
+				case "quit": return;
+				default: throw new FormatException();
+			}
+		}
+		catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
+		{
+			Console.WriteLine($"Can't do '{line}': click LABEL, type TEXT, key K [FRAMES] (K: {string.Join(", ", Enum.GetNames<KeyCode>())}), mouse DX DY, release, wait FRAMES, look, quit");
 		}
 	}
 	if (waitFrames > 0) waitFrames--;
