@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+	public enum QueryTriggerInteraction { UseGlobal, Ignore }
 
 	public class Collider : Behaviour
 	{
