@@ -13,11 +13,7 @@ public static class LayerMasks
 	//Content
 	public static readonly LayerMask Default = (LayerMask)(1 << 0); //1
 	public static readonly LayerMask TransparentFX = (LayerMask)(1 << 1); //2
-	/// <summary>
-	/// Layer 31 here, while CollisionMatrix clears layer 2 by raw bit (1 &lt;&lt; 2) instead of
-	/// using this field.
-	/// </summary>
-	public static readonly LayerMask IgnoreRaycast = (LayerMask)(1 << 31);
+	public static readonly LayerMask IgnoreRaycast = (LayerMask)(1 << 2); //4
 
 	//Misc
 	public static readonly LayerMask Water = (LayerMask)(1 << 4); //16

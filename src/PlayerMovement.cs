@@ -325,7 +325,7 @@ public class PlayerMovement : NetworkBehaviour
 
                 // Skips hits that start inside geometry (distance 0 at the origin), hits lower
                 // than the best so far, and hits with no headroom at step height above them.
-                if ((hit.distance == 0f && hit.point == Vector3.zero && hit.normal == -_up) ||
+                if ((hit.distance == 0f && hit.point == Vector3.zero && hit.normal == _up) ||
                     hitHeight <= groundHeight ||
                     Physics.CheckSphere(hit.point + _up * _stepHeight, 0.01f, _collisionMask)) continue;
 
@@ -545,9 +545,10 @@ public class PlayerMovement : NetworkBehaviour
     {
         byte latestTeleportIndex = stream.Read<byte>();
 
-        // Accepts a state only if its teleport index is not older and it is newer in time. When
+        // Accepts a state only if its teleport index is not older, counting across the byte's wrap,
+        // and it is newer in time. When
         // rejected, the rest of the stream is left unread.
-        if (latestTeleportIndex >= _teleportIndex &&
+        if ((sbyte)(latestTeleportIndex - _teleportIndex) >= 0 &&
             timestamp > _lastStateRecievedTime)
         {
             _teleportIndex = latestTeleportIndex;

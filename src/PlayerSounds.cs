@@ -58,7 +58,7 @@ public class PlayerSounds : MonoBehaviour
 
         if (!_wasGrounded &&
             _playerMovement.IsGrounded &&
-            _lastVerticalVelocity < -_landingVelocityThreshold * _landingVelocityThreshold)
+            _lastVerticalVelocity < -_landingVelocityThreshold)
             SoundManager.EffectSoundBankExtenstions.Play(_landingSound);
         
         _wasGrounded = _playerMovement.IsGrounded;

@@ -27,7 +27,7 @@ public class World : NetworkSingleton<World>
         // it.
         using (new TemporaryRandomSeed(playerID.ID))
         {
-            position = Random.onUnitSphere * 5f;
+            position = Random.onUnitSphere * _radius;
             // Faces the centre and then tilts 90°, so the local up points away from the planet,
             // with a random heading around it.
             rotation = Quaternion.LookRotation(-position.normalized) * Quaternion.Euler(90f, 0f, 0f) * Quaternion.Euler(0f, Random.Range(0f, 360f), 0f);

@@ -163,5 +163,15 @@ public class PlayerJobTests : GameTest
 		Near(second, copy.Movement.transform.position);
 		Receive(beforeSecondTeleport, time + 3);
 		Near(second, copy.Movement.transform.position);
+
+		// The index wraps after 256 teleports, and later states are still taken.
+		for (int i = 1; i <= 254; i++)
+		{
+			Vector3 place = i < 254 ? first : second;
+			movement.Teleport(place, Standing(place));
+			Receive(State(), time + 3 + i);
+		}
+		Assert.Equal(0, State().Read<byte>());
+		Near(second, copy.Movement.transform.position);
 	}
 }

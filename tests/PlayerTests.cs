@@ -15,6 +15,13 @@ public class PlayerTests : GameTest
 	{
 		OfflinePearl();
 		Player player = Spawn(new Vector3(0, 0, -5));
+		// A prop where the ground probe starts is not ground.
+		var pebble = new GameObject("Pebble") { layer = Layer.Prop };
+		pebble.AddComponent<SphereCollider>().radius = 0.2f;
+		pebble.transform.position = new Vector3(0, 0, -4.49f);
+		Run(1);
+		Assert.False(player.Movement.IsGrounded);
+		Object.Destroy(pebble);
 		Run(150);
 		Assert.True(player.Movement.IsGrounded);
 		Assert.Equal(Scenes.Radius, player.Movement.transform.position.magnitude, 1);
@@ -26,6 +33,12 @@ public class PlayerTests : GameTest
 		Assert.True(jumped);
 		Assert.False(player.Movement.IsGrounded);
 		Assert.True(player.Movement.transform.position.magnitude < Scenes.Radius - 0.5f);
+
+		// A short fall at the bottom lands faster than the threshold of 2 but slower than its square.
+		Player low = Spawn(new Vector3(0, 0.2f - Scenes.Radius, 0));
+		Run(20);
+		Assert.True(low.Movement.IsGrounded);
+		Assert.StartsWith("Landing", Root("SoundManager").GetComponent<AudioSource>().clip.name);
 	}
 
 	[Fact]

@@ -46,13 +46,14 @@ public class WorldTests : GameTest
 	[Fact]
 	public void APlayerSpawnsAtTheSamePointEachTime()
 	{
-		World world = new GameObject("World").AddComponent<World>();
+		OfflinePearl();
+		World world = World.Instance;
 		world.GetPlayerSpawnPoint(new PlayerID(3, "a"), out Vector3 first, out Quaternion rotation);
 		world.GetPlayerSpawnPoint(new PlayerID(3, "a"), out Vector3 again, out _);
 		world.GetPlayerSpawnPoint(new PlayerID(4, "b"), out Vector3 other, out _);
 		Assert.Equal(first, again);
 		Assert.NotEqual(first, other);
-		Assert.Equal(5f, first.magnitude, 3);
+		Assert.Equal(Scenes.Radius, first.magnitude, 3);
 		// The spawn's up points away from the shell, toward the pearl's centre.
 		Assert.True(Vector3.Dot(rotation * Vector3.up, first.normalized) < -0.99f);
 	}
