@@ -114,18 +114,12 @@ namespace UnityEngine
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction query)
 		{
 			var results = new RaycastHit[1];
-			bool found = RaycastNonAlloc(ray.origin, ray.direction, results, maxDistance, layerMask, query) > 0;
-			hitInfo = results[0];
-			return found;
-		}
-
-		public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance, int layerMask, QueryTriggerInteraction query)
-		{
-			direction = direction.normalized;
 			var hits = new List<RaycastHit>();
 			foreach (Collider c in Live(layerMask, query))
-				if (Cast(c, origin, direction, maxDistance, out RaycastHit hit)) hits.Add(hit);
-			return Fill(hits, results);
+				if (Cast(c, ray.origin, ray.direction, maxDistance, out RaycastHit hit)) hits.Add(hit);
+			bool found = Fill(hits, results) > 0;
+			hitInfo = results[0];
+			return found;
 		}
 
 		/// <summary>

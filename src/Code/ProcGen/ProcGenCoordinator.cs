@@ -74,9 +74,9 @@ namespace Code.ProcGen
                 Vector3 rndDirection = Random.insideUnitSphere;
 
                 // Casting outward from the centre over twice the radius reaches the far surface of
-                // the sphere; the first hit found is taken as the surface point.
-                if (Physics.RaycastNonAlloc(Vector3.zero, rndDirection,
-                        _hits, data.sphereRadius * 2, data.raycastMask, QueryTriggerInteraction.Ignore) == 0)
+                // the sphere; the nearest hit is taken as the surface point.
+                if (!Physics.Raycast(new Ray(Vector3.zero, rndDirection),
+                        out _hits[0], data.sphereRadius * 2, data.raycastMask, QueryTriggerInteraction.Ignore))
                 {
                     Debug.LogError("Didn't hit anything");
                     // A single miss ends plate placement entirely rather than skipping that plate.
@@ -156,10 +156,9 @@ namespace Code.ProcGen
 
                     var pos = capDirection * data.sphereRadius;
                     soundSource.transform.position = pos;
-                    // The chord from rotating pos by biomeRadius degrees about Y gives an audio
-                    // range on the scale of the biome; at a pole the rotation leaves pos unchanged
-                    // and the range is zero.
-                    var diff = Quaternion.Euler(0, data.biomeRadius, 0) * pos - pos;
+                    // The chord from turning pos by biomeRadius degrees about an axis across it gives
+                    // an audio range on the scale of the biome.
+                    var diff = Quaternion.LookRotation(pos) * Quaternion.Euler(0, data.biomeRadius, 0) * Vector3.forward * data.sphereRadius - pos;
 
                     // The slot number makes names unique, e.g. slot 3.5 gives "Forest 3".
                     soundSource.name = (biome.Name == null ? "Biome " : (biome.Name + " ")) + (int) slot;

@@ -15,8 +15,8 @@ namespace Code.ProcGen
         {
             var rndDirection = RandomUtils.OnUnitSphereCap(capDirection, capAngle);
 
-            if (Physics.RaycastNonAlloc(Vector3.zero, rndDirection,
-                    hits, sphereRadius * 2, raycastMask, QueryTriggerInteraction.Ignore) == 0)
+            if (!Physics.Raycast(new Ray(Vector3.zero, rndDirection),
+                    out hits[0], sphereRadius * 2, raycastMask, QueryTriggerInteraction.Ignore))
             {
                 Debug.LogError("No hits");
                 return false;
