@@ -546,8 +546,7 @@ public class PlayerMovement : NetworkBehaviour
         byte latestTeleportIndex = stream.Read<byte>();
 
         // Accepts a state only if its teleport index is not older, counting across the byte's wrap,
-        // and it is newer in time. When
-        // rejected, the rest of the stream is left unread.
+        // and it is newer in time. When rejected, the rest of the stream is left unread.
         if ((sbyte)(latestTeleportIndex - _teleportIndex) >= 0 &&
             timestamp > _lastStateRecievedTime)
         {

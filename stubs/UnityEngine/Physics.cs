@@ -113,13 +113,11 @@ namespace UnityEngine
 
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction query)
 		{
-			var results = new RaycastHit[1];
 			var hits = new List<RaycastHit>();
 			foreach (Collider c in Live(layerMask, query))
 				if (Cast(c, ray.origin, ray.direction, maxDistance, out RaycastHit hit)) hits.Add(hit);
-			bool found = Fill(hits, results) > 0;
-			hitInfo = results[0];
-			return found;
+			hitInfo = hits.OrderBy(h => h.distance).FirstOrDefault();
+			return hits.Count > 0;
 		}
 
 		/// <summary>
