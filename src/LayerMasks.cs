@@ -26,7 +26,7 @@ public static class LayerMasks
 	public static readonly LayerMask BasePlates = (LayerMask)(1 << 11);
 	public static readonly LayerMask Prop = (LayerMask)(1 << 12);
 	/// <summary>
-	/// Layer 13; Player.Start assigns this number directly to remote player models, so the two must
+	/// Layer 13, which Player.Start gives remote player models as Layer.OtherPlayer; the two must
 	/// change together.
 	/// </summary>
 	public static readonly LayerMask OtherPlayer = (LayerMask)(1 << 13);

@@ -60,7 +60,7 @@ public class Player : NetworkBehaviour
 		if (!IsLocal)
 		{
 			// Custom layer to prevent local player from colliding with other player models
-			_modelTransform.gameObject.SetLayerRecursively(13);
+			_modelTransform.gameObject.SetLayerRecursively(Layer.OtherPlayer);
 		}
 
 	}

@@ -358,8 +358,8 @@ public class PlayerMovement : NetworkBehaviour
         {
             bool hasHitSomething = false;
             // This sphere reaches from one unit below to one unit above the body centre plus the
-            // 0.5 radius, covering the whole 2-unit capsule.
-            int collidersFound = Physics.OverlapSphereNonAlloc(position + _up * 1f, 0.5f + 1f, _colliderBuffer, _collisionMask, QueryTriggerInteraction.Ignore);
+            // player radius, covering the whole 2-unit capsule.
+            int collidersFound = Physics.OverlapSphereNonAlloc(position + _up * 1f, PLAYER_RADIUS + 1f, _colliderBuffer, _collisionMask, QueryTriggerInteraction.Ignore);
             
             for (int index = 0; index < collidersFound; index++)
             {
