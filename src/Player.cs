@@ -47,7 +47,7 @@ public class Player : NetworkBehaviour
 		name = $"Player {Owner.ID} ({Owner.Name})";
 		// Seeding with the world seed plus owner ID makes every client pick the same character for
 		// a given player.
-		using (new TemporaryRandomSeed((int)World.Instance.Seed + Owner.ID))
+		using (new TemporaryRandomSeed(World.Instance.Seed + Owner.ID))
 		{
 			// Picks a character at random for each player:
 			int character = UnityEngine.Random.Range(0, _possibleCharacters.Length);

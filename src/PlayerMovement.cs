@@ -314,7 +314,7 @@ public class PlayerMovement : NetworkBehaviour
         for (int step = 0; step < quadrants; step++)
         {
             Vector3 start = (center + _up * (_stepHeight + 0.01f));
-            Quaternion rotation = transform.rotation *  (Quaternion.Euler(0, 180f / quadrants * ((float)step + 0.5f), 0));
+            Quaternion rotation = transform.rotation *  (Quaternion.Euler(0, 180f / quadrants * (step + 0.5f), 0));
             Vector3 halfExtents = new Vector3(0.49f, 0.005f, 0.49f * (90f / quadrants * Mathf.Deg2Rad));
             int hitCount = Physics.BoxCastNonAlloc(start, halfExtents, -_up, _raycastHitBuffer, rotation, _stepHeight, _collisionMask, QueryTriggerInteraction.Ignore);
             

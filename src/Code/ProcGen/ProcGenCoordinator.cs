@@ -127,7 +127,7 @@ namespace Code.ProcGen
         {
             var slotCount = data.biomeSlotCount;
             // Slot centres k + 0.5 keep the Fibonacci lattice from landing exactly on a pole.
-            var slots = Enumerable.Range(0, slotCount).Select(x => (float) x + 0.5f);
+            var slots = Enumerable.Range(0, slotCount).Select(x => x + 0.5f);
             var biomeWeights = data.biomes.SelectList(x => x.Weight);
 
             var biomes = new GameObject();
