@@ -15,7 +15,7 @@ public class PlayerManager : NetworkSingleton<PlayerManager>
 	private Player _localCharacter;
 	private List<Player> _players = new List<Player>();
 
-	#region Trait Registration
+	#region Player Registration
 
 	public void RegisterPlayer(Player player) {
 		_players.Add(player);

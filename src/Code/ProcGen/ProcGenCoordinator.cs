@@ -143,12 +143,12 @@ namespace Code.ProcGen
                     var phi = Mathf.Acos(1f - 2f * slot / slotCount);
                     var theta = Mathf.PI * (1f + Mathf.Sqrt(5f)) * slot;
 
-                    var x = Mathf.Sin(phi);
-                    var y = Mathf.Cos(phi);
-                    var a = Mathf.Sin(theta);
-                    var b = Mathf.Cos(theta);
+                    var sinPhi = Mathf.Sin(phi);
+                    var cosPhi = Mathf.Cos(phi);
+                    var sinTheta = Mathf.Sin(theta);
+                    var cosTheta = Mathf.Cos(theta);
                     // Here the polar axis is Z, not Y.
-                    var capDirection = new Vector3(b * x, a * x, y);
+                    var capDirection = new Vector3(cosTheta * sinPhi, sinTheta * sinPhi, cosPhi);
                     var soundSource = new GameObject();
                     soundSource.transform.parent = biomes.transform;
 
