@@ -1,4 +1,5 @@
 using Framework;
+using SoundManager;
 using UnityEngine;
 
 public class PlayerSounds : MonoBehaviour
@@ -28,7 +29,7 @@ public class PlayerSounds : MonoBehaviour
 
         // Jump sounds fire from the movement event rather than by polling, so a single-frame jump
         // is never missed.
-        _playerMovement.OnJump += () => SoundManager.EffectSoundBankExtenstions.Play(_jumpSound);
+        _playerMovement.OnJump += () => _jumpSound.Play();
     }
 
     private void Update()
@@ -44,7 +45,7 @@ public class PlayerSounds : MonoBehaviour
 
                 if (_footStepTimer < 0f)
                 {
-                    SoundManager.EffectSoundBankExtenstions.Play(_footstepSound);
+                    _footstepSound.Play();
                     _footStepTimer = _footStepCooldown.ChooseRandom();
                 }
             }
@@ -59,7 +60,7 @@ public class PlayerSounds : MonoBehaviour
         if (!_wasGrounded &&
             _playerMovement.IsGrounded &&
             _lastVerticalVelocity < -_landingVelocityThreshold)
-            SoundManager.EffectSoundBankExtenstions.Play(_landingSound);
+            _landingSound.Play();
         
         _wasGrounded = _playerMovement.IsGrounded;
         // Landing is judged from world Y velocity sampled the frame before contact.
